@@ -243,6 +243,7 @@ namespace LorleTix
 				mFont.Dispose();
 				lFont.Dispose();
 				tFormat.Dispose();
+				mFont = null;
 				tabs.Clear();
 				SaveTabs.Clear();
 				sr.DiscardBufferedData();

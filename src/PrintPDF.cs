@@ -25,6 +25,12 @@ namespace LorleTix
     #region Constructors
 
     bool mOk;
+    // PDFsharp 6 finds no fonts outside Windows; the package's failsafe resolver is the fallback.
+    static PrintPDF()
+    {
+      PdfSharp.Fonts.GlobalFontSettings.FallbackFontResolver = new PdfSharp.Snippets.Font.FailsafeFontResolver();
+    }
+
     public PrintPDF()
     {
     }
@@ -193,7 +199,7 @@ namespace LorleTix
     {
       // szybka siatka
 
-      XFont fontS = new XFont("Times New Roman",5,XFontStyle.Bold);
+      XFont fontS = new XFont("Times New Roman",5,XFontStyleEx.Bold);
       // Restoring the saved state drops the margin translation, so the grid is measured from the
       // page corner and not from LEFT/TOP.
       gfx.Restore(state);
@@ -263,10 +269,10 @@ namespace LorleTix
 
       // Create a font
       XPdfFontOptions unicode = new XPdfFontOptions(PdfFontEncoding.Unicode, PdfFontEmbedding.Default);
-      XFont fontN1 = new XFont("Verdana", 20, XFontStyle.Bold, unicode);
-      XFont fontN2 = new XFont("Times New Roman", 14, XFontStyle.Bold, unicode);
-      XFont fontN3 = new XFont("Times New Roman", 14, XFontStyle.Regular, unicode);
-      XFont fontN4 = new XFont("Times New Roman", 14, XFontStyle.BoldItalic, unicode);
+      XFont fontN1 = new XFont("Verdana", 20, XFontStyleEx.Bold, unicode);
+      XFont fontN2 = new XFont("Times New Roman", 14, XFontStyleEx.Bold, unicode);
+      XFont fontN3 = new XFont("Times New Roman", 14, XFontStyleEx.Regular, unicode);
+      XFont fontN4 = new XFont("Times New Roman", 14, XFontStyleEx.BoldItalic, unicode);
 
       XFont font = fontN2;
 
@@ -368,7 +374,7 @@ namespace LorleTix
                     iFont = Int32.Parse(match.Groups[1].Value); 
                 	  // Only the size comes from F=. Face and style are always Times New Roman
                 	  // Bold.
-                	  font = new XFont("Times New Roman",iFont,XFontStyle.Bold, unicode);
+                	  font = new XFont("Times New Roman",iFont,XFontStyleEx.Bold, unicode);
                   }
 
                   match = Regex.Match(line,
@@ -589,6 +595,8 @@ namespace LorleTix
         page1 = _documentPDF.AddPage();
       }
 
+      // PDFsharp 6 takes the page size here, so the orientation goes first.
+      page1.Orientation = _Orientation;
       gfx = XGraphics.FromPdfPage(page1);
       tf = new XTextFormatter(gfx);
       state = gfx.Save();

@@ -65,8 +65,8 @@ namespace LorleTix
             this.Raster = PrintLib.boolParam(StartLine, @"<RASTER>");
             this.DefaultPageSettings.Landscape = PrintLib.boolParam(StartLine, @"<POZIOM>");
             onPrintDialog = PrintLib.boolParam(StartLine, @"<DRUKARKA>");
-            // The bare <DRUKARKA> test above also matches "<DRUKARKA=", so naming a printer here
-            // turns on the print dialog as well.
+            // Only the bare <DRUKARKA> tag asks for the dialog; <DRUKARKA=name> picks the printer
+            // without it.
             if (PrintLib.boolParam(StartLine, @"<DRUKARKA="))
             {
                 String P = PrintLib.strParam(StartLine, @"<DRUKARKA=(.*?)>");
@@ -272,11 +272,12 @@ namespace LorleTix
             // that the real print then uses.
             PrinterSettings.MaximumPage = this.IleStron;
             PrinterSettings.ToPage = this.IleStron;
-            // These are disposed at the end of each job; a second job with the same instance makes
-            // new ones only if mFont is null, which Dispose does not cause.
+            // Disposed at the end of each job and cleared, so the next job with the same instance
+            // (the print button of the preview) makes new ones.
             mFont.Dispose();
             lFont.Dispose();
             tFormat.Dispose();
+            mFont = null;
             tabs.Clear();
             SaveTabs.Clear();
         }
@@ -334,8 +335,8 @@ namespace LorleTix
                     else
                     {
                         e.HasMorePages = true;
-                        // <END> or <KONIEC> stops the job before ToPage.
-                        if (_EOPrint)
+                        // <END> or <KONIEC>, or the end of <stop>, stops the job before ToPage.
+                        if (_EOPrint || _Presenter.EndOfTask)
                             e.HasMorePages = false;
                         tabs.Clear();
                     }
@@ -346,7 +347,7 @@ namespace LorleTix
                     SetPageSize(e);
                     _Presenter.PrintPage();
                     e.HasMorePages = true;
-                    if (_EOPrint)
+                    if (_EOPrint || _Presenter.EndOfTask)
                         e.HasMorePages = false;
                     // Tab layouts last for one page only; every page has to declare its own <T>
                     // line.

@@ -243,9 +243,11 @@ namespace LorleTix
             if (!_ok)
                 return false;
             // Text output walks start, rows, footer, header and stop in turn; when a section runs
-            // out, the next one is chosen and its first line is returned.
+            // out, the next one is chosen and its first line is returned; after <stop> it ends.
             if (_OnLine.NextLine(ref Line) < 0)
             {   // Takie rozwiązanie dla podglądu
+                if (_OnLine == _Stop)
+                    return false;
                 if (_OnLine == _Start)
                 {
                     licznik += 1;

@@ -185,6 +185,7 @@ namespace LorleTix
             myIcon.Text = "LorleTix";
             myIcon.Visible = true;
             myIcon.Click += new EventHandler(myIcon_Click);
+            myIcon.ContextMenu = new ContextMenu(new MenuItem[] { new MenuItem("Zamknij", Exit_Click) });
         }
         /// <summary>
         /// Toggles by WindowState; a maximized window matches neither branch, though MaximizeBox is
