@@ -25,9 +25,10 @@ if ! pgrep -x Xvfb >/dev/null; then
   for i in $(seq 50); do [ -e /tmp/.X11-unix/X99 ] && break; sleep 0.1; done
 fi
 
-if ! pgrep -x cupsd >/dev/null; then
+dziala() { LC_ALL=C lpstat -r 2>/dev/null | grep -qx 'scheduler is running'; }
+if ! dziala; then
   /usr/sbin/cupsd
-  for i in $(seq 50); do lpstat -r >/dev/null 2>&1 && break; sleep 0.1; done
+  for i in $(seq 50); do dziala && break; sleep 0.1; done
 fi
 # PDF is the default printer; PDF2, the same, is a second one to pick by name
 for q in PDF PDF2; do
