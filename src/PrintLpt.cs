@@ -17,27 +17,11 @@ namespace LorleTix
         private string _Port = "LPT1";
         private bool _Naglowek = false;
 
-        public PrintLpt()
-        {
-        }
         public PrintLpt(String plik, String StartLine)
         {
-            mOk = true;
             mPlik = plik;
             FileInfo fi = new FileInfo(mPlik);
-            if (fi.Exists)
-            {
-                if (fi.Length == 0)
-                {
-                    mOk = false;
-                    return;
-                }
-            }
-            else
-            {
-                mOk = false;
-                return;
-            }
+            mOk = fi.Exists && fi.Length > 0;
             Match ma = Regex.Match(StartLine, @"<(LPT[1-9])>", RegexOptions.IgnoreCase);
             if (ma.Success)
             {

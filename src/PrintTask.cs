@@ -15,27 +15,11 @@ namespace LorleTix
         private bool mOk = false;
         private string mPlik = null;
 
-        public PrintTask()
-        {
-        }
         public PrintTask(String plik)
         {
-            mOk = true;
             mPlik = plik;
             FileInfo fi = new FileInfo(mPlik);
-            if (fi.Exists)
-            {
-                if (fi.Length == 0)
-                {
-                    mOk = false;
-                    return;
-                }
-            }
-            else
-            {
-                mOk = false;
-                return;
-            }
+            mOk = fi.Exists && fi.Length > 0;
         }
 
         public bool IamOk
