@@ -85,14 +85,16 @@ namespace LorleTix
         public static void DrawGrafik(string line, Graphics g, int left, int x, float y, float savedY)
         {
             string plik = strParam(line, @"<GRAFIKA=(.+?)(?=\s+D?[XY]=|>)").Trim('"');
+            int x1 = left + Klucz(line, "X");
+            float y1 = y + Klucz(line, "Y");
+            int dx = Klucz(line, "DX");
+            int dy = Klucz(line, "DY");
             using (Image obraz = Image.FromFile(plik))
             {
-                int dx = Klucz(line, "DX");
-                int dy = Klucz(line, "DY");
                 if (dx == 0 && dy == 0)
-                    g.DrawImage(obraz, left + Klucz(line, "X"), y + Klucz(line, "Y"));
+                    g.DrawImage(obraz, x1, y1);
                 else
-                    g.DrawImage(obraz, left + Klucz(line, "X"), y + Klucz(line, "Y"), dx, dy);
+                    g.DrawImage(obraz, x1, y1, dx, dy);
             }
         }
     }
