@@ -243,7 +243,8 @@ namespace LorleTix
             if (!_ok)
                 return false;
             // Text output walks start, rows, footer, header and stop in turn; when a section runs
-            // out, the next one is chosen and its first line is returned; after <stop> it ends.
+            // out, the next one is chosen and its next line is returned (a section that answers
+            // -1 at once, e.g. a row that has just ended, is passed over); after <stop> it ends.
             if (_OnLine.NextLine(ref Line) < 0)
             {   // Takie rozwiązanie dla podglądu
                 if (_OnLine == _Stop)
@@ -270,7 +271,7 @@ namespace LorleTix
                     if (_rapCount >= dt.Rows.Count)
                         _OnLine = _Stop;
                 }
-                return _OnLine.NextLine(ref Line) >= 0;
+                return getNextLine(ref Line);
             }
             return true;
         }

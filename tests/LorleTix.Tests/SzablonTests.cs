@@ -47,6 +47,26 @@ namespace LorleTix.Tests
         }
 
         [Fact]
+        public void NextPage_w_trakcie_pozycji_daje_stopke_naglowek_reszte_pozycji_i_stop()
+        {
+            MainRap r = Wczytaj("<init>\n<INIT>\n</init>\n<start>\nZestawienie\n</start>\n" +
+                "<nagłówek>\n-- nagłówek --\n</nagłówek>\n<pozycja>\n[$1]|[$2:8:2]\n</pozycja>\n" +
+                "<stopka>\n-- stopka --\n</stopka>\n<stop>\nRazem\n</stop>\n" +
+                "<dane>\nMąka|12.5\nCukier|7,25\nSól|1\n</dane>\n");
+            Assert.True(r.ResetPrint());
+            var linie = new List<string>();
+            string linia = null;
+            while (linie.Count < 100 && r.getNextLine(ref linia))
+            {
+                linie.Add(linia);
+                if (linia.StartsWith("Cukier"))
+                    r.NextPage();
+            }
+            Assert.Equal(new[] { "Zestawienie", "Mąka|   12,50", "Cukier|    7,25", "-- stopka --", "-- nagłówek --",
+                "Sól|    1,00", "Razem" }, linie);
+        }
+
+        [Fact]
         public void Warunki_z_liczbami_i_tekstem_oraz_EchoOff_EchoOn()
         {
             MainRap r = Wczytaj("<init>\n<INIT>\n</init>\n<start>\n</start>\n<pozycja>\n" +
