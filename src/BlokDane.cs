@@ -22,7 +22,7 @@ namespace LorleTix
         /// </summary>
         public DataSet ReadDane()
         {
-            _dane.Clear();
+            _dane.Tables.Clear();
             DataTable tx = new DataTable("T0");
             DataColumn col;
             DataRow row;

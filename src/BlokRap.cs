@@ -640,7 +640,7 @@ namespace LorleTix
                 // L, or no letter, left-aligns through a negative width; P right-aligns. Text
                 // longer than the width is cut, e.g. "$a:L3" on "abcdef" gives "abc".
                 if (!Char.IsDigit(wymiar[0])) 
-                {   if (wymiar[0] == 'P') Opis = "";
+                {   if (Char.ToUpper(wymiar[0]) == 'P') Opis = "";
                     wymiar=wymiar.Remove(0,1);
                 };
                 try
@@ -696,7 +696,7 @@ namespace LorleTix
                 string Opis = "-";
                 if (!Char.IsDigit(wymiar[0]))
                 {
-                    if (wymiar[0] == 'P') Opis = "";
+                    if (Char.ToUpper(wymiar[0]) == 'P') Opis = "";
                     wymiar = wymiar.Remove(0, 1);
                 };
                 try
@@ -738,7 +738,7 @@ namespace LorleTix
                 {
                     try
                     {
-                        liczba1 = double.Parse(op2);
+                        liczba1 = double.Parse(op2.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
                     }
 
                     catch { };
@@ -748,7 +748,7 @@ namespace LorleTix
                 {
                     try
                     {
-                        liczba2 = double.Parse(op3);
+                        liczba2 = double.Parse(op3.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
                     }
                     catch { };
                 };

@@ -186,7 +186,7 @@ namespace LorleTix
 
             dt2 =  dt2.AddDays(-1);
             
-            return dt2.Date.ToString().Substring(0, 10);
+            return dt2.ToShortDateString();
         }
 
         private static string Fx_Rok(string param)
@@ -235,14 +235,13 @@ namespace LorleTix
                         if (k1 == 0)
                         {
                             param = buf1.Substring(0, i);
-                            param = WklejFunkcje(param);
                             break;
                         }
                         else k1--;
                     }
                 }
                 wynik = wynik + param + ")";
-                string bf = Fx(param);
+                string bf = Fx(WklejFunkcje(param));
                 string przed = buf.ToString();
                 buf.Replace(wynik, bf);
                 if (buf.ToString() == przed) break;

@@ -56,7 +56,6 @@ namespace LorleTix
         {
             List<CopyData> pliki = new List<CopyData>();
 
-            sr = new StreamReader(mPlik, System.Text.Encoding.Default);
             FileInfo fio = new FileInfo(_WritePlik);
             StreamWriter sw;
             if (PlCoding == "UTF8") 
@@ -67,6 +66,7 @@ namespace LorleTix
                 sw = new StreamWriter(_WritePlik, false, System.Text.Encoding.ASCII);
             else
                 sw = new StreamWriter(_WritePlik, false, System.Text.Encoding.Default);
+            sr = new StreamReader(mPlik, System.Text.Encoding.Default);
             String line;
             int flg = 0;
             try
@@ -124,6 +124,8 @@ namespace LorleTix
                                     File.Copy(copy.PathFrom, copy.PathTo, copy.OverWrite);
                                     break;
                                 case CopyData.Task.move:
+                                    if (copy.OverWrite && File.Exists(copy.PathTo))
+                                        File.Delete(copy.PathTo);
                                     File.Move(copy.PathFrom, copy.PathTo);
                                     break;
                                 case CopyData.Task.del:
@@ -133,7 +135,11 @@ namespace LorleTix
                         }
                     }
                 }
-                catch { }
+                catch (Exception e)
+                {
+                    // The operations after the failed one are not done; the caller is told.
+                    throw new IOException("Błąd kopiowania, przenoszenia lub kasowania pliku:\n" + e.Message, e);
+                }
             }
         }
     }

@@ -196,7 +196,7 @@ namespace LorleTix
 		protected override void OnBeginPrint(PrintEventArgs e)
 		{
 			PrintMe();
-			if(!mOk) return;
+			if(!mOk) { e.Cancel = true; return; }
 			base.OnBeginPrint (e);
 			// Pages are counted only while MaximumPage is 0.
 			if(PrinterSettings.MaximumPage == 0)
@@ -242,7 +242,7 @@ namespace LorleTix
 			    this.PrinterSettings.ToPage      = this.IleStron;
 				mFont.Dispose();
 				lFont.Dispose();
-				tFormat.Dispose();
+				if(tFormat != null) tFormat.Dispose();
 				mFont = null;
 				tabs.Clear();
 				SaveTabs.Clear();
@@ -290,7 +290,7 @@ namespace LorleTix
                             xPos = saveLeft;
 
                             // Start-line option tags met in the body are skipped.
-                            if (PrintLib.boolParam(line, "<POZIOM>|<BOTTOM=|<RIGHT=|<PODGLĄD>|<PODGLAD>|<TEST>|<ZOOM>|<RASTER>|<DRUKARKA=|<NAZWA="))
+                            if (PrintLib.boolParam(line, "<POZIOM>|<BOTTOM=|<RIGHT=|<PODGLĄD>|<PODGLAD>|<TEST>|<ZOOM=|<RASTER>|<DRUKARKA=|<NAZWA="))
                             {
                                 // omijamy komendy uzytkownika
                                 continue;

@@ -266,6 +266,7 @@ namespace LorleTix
 
       PdfPage page = NewPage();
       page.Orientation = _Orientation;
+      gfx.TranslateTransform(_Left,_Top);
 
       // Create a font
       XPdfFontOptions unicode = new XPdfFontOptions(PdfFontEncoding.Unicode, PdfFontEmbedding.Default);
@@ -378,12 +379,12 @@ namespace LorleTix
                   }
 
                   match = Regex.Match(line,
-                    @"X=([0-9]+)\s+", RegexOptions.IgnoreCase);
+                    @"\bX=([0-9]+)\s+", RegexOptions.IgnoreCase);
                   if (match.Success == true)
                     x11=Double.Parse(match.Groups[1].Value);
 
                   match = Regex.Match(line,
-                    @"Y=([0-9]+)\s+", RegexOptions.IgnoreCase);
+                    @"\bY=([0-9]+)\s+", RegexOptions.IgnoreCase);
                   if (match.Success == true)
                     y11=Double.Parse(match.Groups[1].Value);
 
@@ -505,11 +506,12 @@ namespace LorleTix
           }
         }
       }
-      catch
+      finally
       {
+        sr.Close();
       }
 
-      // Saves when the file has no END line, or when the loop stopped early.
+      // Saves when the file has no END line.
       if (!czyEND)
       {
         _documentPDF.Save(_WritePDF);
@@ -568,7 +570,6 @@ namespace LorleTix
         }
 
       }
-      sr.Close();
     }
 
     /// <summary>

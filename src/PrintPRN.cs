@@ -233,7 +233,7 @@ namespace LorleTix
             this.PrintMe();
             this._Strona = 0;
 
-            if (!mOk) return;
+            if (!mOk) { e.Cancel = true; return; }
             if (this._Presenter == null) return;
 
             base.OnBeginPrint(e);
@@ -247,7 +247,7 @@ namespace LorleTix
             SaveTabs = new Hashtable();
 
             // Fonts and the raster StringFormat are built only when MainFont was not set from
-            // outside. tFormat is created only in this branch, yet OnEndPrint always disposes it.
+            // outside; OnEndPrint disposes the format only when it was built.
             if (mFont == null)
             {
                 mFont = new Font(FontName, FontSize, FontStyle);
@@ -276,7 +276,7 @@ namespace LorleTix
             // (the print button of the preview) makes new ones.
             mFont.Dispose();
             lFont.Dispose();
-            tFormat.Dispose();
+            if (tFormat != null) tFormat.Dispose();
             mFont = null;
             tabs.Clear();
             SaveTabs.Clear();
@@ -400,7 +400,7 @@ namespace LorleTix
             char[] delimiter = new char[1] { '|' }; //ogranicznik pól tab
             float hL = 0;
             
-            if (PrintLib.boolParam(prod, @"<POZIOM>|<BOTTOM=|<LEFT=|<RIGHT=|<PODGLĄD>|<PODGLAD>|<ZOOM>|<TEST>|<RASTER>|<DRUKARKA=|<NAZWA="))
+            if (PrintLib.boolParam(prod, @"<POZIOM>|<BOTTOM=|<LEFT=|<RIGHT=|<PODGLĄD>|<PODGLAD>|<ZOOM=|<TEST>|<RASTER>|<DRUKARKA=|<NAZWA="))
                 return 0;
             if (PrintLib.boolParam(prod, @"<TOP=|<GRAFIKA=|<END>|<KONIEC>|<EJECT>|@EJECT|<LINIA |<RAMKA |<SAVE Y>"))
                 return 0;
@@ -450,7 +450,7 @@ namespace LorleTix
         {
             char[] delimiter = new char[1] { '|' }; //ogranicznik pól tab
  
-            if (PrintLib.boolParam(prod, @"<POZIOM>|<BOTTOM=|<RIGHT=|<PODGLĄD>|<PODGLAD>|<ZOOM>|<TEST>|<RASTER>|<DRUKARKA=|<NAZWA="))
+            if (PrintLib.boolParam(prod, @"<POZIOM>|<BOTTOM=|<RIGHT=|<PODGLĄD>|<PODGLAD>|<ZOOM=|<TEST>|<RASTER>|<DRUKARKA=|<NAZWA="))
                 return; 
             
             // TOP sets an absolute Y on the page, not a margin; LEFT changes the left start only

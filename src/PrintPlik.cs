@@ -111,7 +111,7 @@ namespace LorleTix
         return false;
       }
 
-      StreamReader sr;
+      StreamReader sr = null;
       try
       {
         sr = new StreamReader(_plik,
@@ -191,6 +191,8 @@ namespace LorleTix
       }
       catch
       {
+        if (sr != null)
+          sr.Close();
         return false;
       }
       return true;
@@ -231,6 +233,7 @@ namespace LorleTix
           ppd.WindowState = System.Windows.Forms.FormWindowState.Maximized;
 
         ppd.ShowDialog();
+        ppd.Dispose();
       }
       else
       {
@@ -280,6 +283,7 @@ namespace LorleTix
           ppd.WindowState = System.Windows.Forms.FormWindowState.Maximized;
 
         ppd.ShowDialog();
+        ppd.Dispose();
       }
       else
       {

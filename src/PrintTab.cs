@@ -60,7 +60,7 @@ namespace LorleTix
             int colB = 255;
             foreach (String buf in dane)
             {
-                String buf_1 = buf.ToUpper();
+                String buf_1 = buf.Trim().ToUpper();
                 switch (tMem)
                 {
                     case tStan.start:
@@ -118,7 +118,7 @@ namespace LorleTix
                         }
                         break;
                     case tStan.font:
-                        tFont = buf;
+                        tFont = buf.Trim();
                         tMem = tStan.fSize;
                         break;
                     case tStan.fSize:

@@ -55,6 +55,12 @@ namespace LorleTix
             _Timer.Enabled = false;
             try
             {
+                // A tracked file that is gone (removed or renamed) is no longer waited for.
+                if (_LastName.Length > 0 && !File.Exists(_LastName))
+                {
+                    _LastLength = 0;
+                    _LastName = "";
+                }
                 foreach (string x in Directory.GetFiles(_Path, _Mask))
                 {
                     var fi = new FileInfo(x);
@@ -115,8 +121,10 @@ namespace LorleTix
             {
                 fi.Delete();
             }
-            catch
+            catch (Exception ex)
             {
+                // Left in place, the printed file would be printed again: polling stops with the error.
+                throw new IOException("Nie można skasować pliku " + fi.FullName + ":\n" + ex.Message, ex);
             }
         }
 

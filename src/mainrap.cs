@@ -79,9 +79,15 @@ namespace LorleTix
 				return;
 			}
 			string line;
-			while((line = sr.ReadLine()) != null )
-				LoadSzablon(line);
-			sr.Close();
+			try
+			{
+				while((line = sr.ReadLine()) != null )
+					LoadSzablon(line);
+			}
+			finally
+			{
+				sr.Close();
+			}
 		}
 		public void LoadSzablon(string line)
 		{
@@ -156,6 +162,8 @@ namespace LorleTix
                     while (true)    // To działa inaczej niz w przypadku bez EOP - Dlaczego - nie wiem
                     {
                         float wl, ile;
+                        // A row that does not fit even an empty page is printed there all the
+                        // same, so its break is never recorded twice.
                         // Near the last row, the space reserved below is the <stop> section
                         // instead of the footer, since the last page ends with <stop>.
                         if (EndOfData(1))       // "1" bo po <if()><else><endif> jest przechodzonych 2 znaczników!!!
@@ -166,18 +174,18 @@ namespace LorleTix
                             {
                                 // When the item plus the part above <eop> will not fit, the page
                                 // breaks before this item.
-                                if (ile < 0 || Printer.CurrentYPoz + _EopY + ile > Printer.MarginBottom) { _EndOfPage.Add(_rapCount, "eop"); break; }
+                                if (ile < 0 || licznikStrony > 0 && Printer.CurrentYPoz + _EopY + ile > Printer.MarginBottom) { _EndOfPage.Add(_rapCount, "eop"); break; }
                                 // The item fits only without <stop>; it is printed and state 2
                                 // sends <stop> to a page of its own.
                                 if (ile < 0 || Printer.CurrentYPoz + wl + ile > Printer.MarginBottom) { PrintItem(); _EndOfPage.Add(_rapCount, "eop"); _EopOn = 2; break; }
                             }
-                            if (ile < 0 || Printer.CurrentYPoz + wl + ile > Printer.MarginBottom) { _EndOfPage.Add(_rapCount, "eop"); break; }
+                            if (ile < 0 || licznikStrony > 0 && Printer.CurrentYPoz + wl + ile > Printer.MarginBottom) { _EndOfPage.Add(_rapCount, "eop"); break; }
                         }
                         else
                         {
                             wl = _Stopka.ySizeItem();
                             ile = ySizeItem();
-                            if (ile < 0 || Printer.CurrentYPoz + wl + ile > Printer.MarginBottom) { _EndOfPage.Add(_rapCount, "eop"); break; }
+                            if (ile < 0 || licznikStrony > 0 && Printer.CurrentYPoz + wl + ile > Printer.MarginBottom) { _EndOfPage.Add(_rapCount, "eop"); break; }
                         };
                         PrintItem();
                     }

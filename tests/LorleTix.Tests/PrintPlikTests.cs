@@ -1,7 +1,9 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Microsoft.Win32;
 using PdfSharp.Drawing;
@@ -53,6 +55,9 @@ namespace LorleTix.Tests
             Assert.False(File.Exists(przenies));
             Assert.Equal("p", File.ReadAllText(Path.Combine(k, "przeniesiony.txt")));
             Assert.False(File.Exists(kasuj));
+
+            string zadanie = "<PLIK> <WRITE=" + wynik + ">\n<COPY> <FROM=" + k + "/kopia.txt> <TO=" + wynik + ">\n";
+            Assert.Throws<IOException>(() => new PlikKonwersja(Wspolne.Plik(k, "b.prn", zadanie), zadanie).Print());
         }
 
         [Fact]
@@ -75,15 +80,29 @@ namespace LorleTix.Tests
         }
 
         [Fact]
-        public void Pdf_poziomy_trzyma_tekst_na_stronie()
+        public void Pdf_poziomy_trzyma_tekst_na_stronie_w_marginesach_w_punkcie_X_a_nie_DX()
         {
             string k = Wspolne.Katalog();
             string wynik = Path.Combine(k, "poziom.pdf");
-            new PrintPlik(Wspolne.Plik(k, "a.prn", "<PDF> <WRITE=" + wynik + "> <POZIOM>\nX=10 Y=30 TXT=Na górze\n")).Run("Okno");
+            new PrintPlik(Wspolne.Plik(k, "a.prn", "<PDF> <WRITE=" + wynik + "> <POZIOM> <LEFT=100> <TOP=100>\nDX=300 X=10 Y=30 TXT=Na górze\n")).Run("Okno");
             PdfDocument d = PdfReader.Open(wynik, PdfDocumentOpenMode.Import);
             Assert.True(d.Pages[0].Width.Point > d.Pages[0].Height.Point);
-            Process p = Process.Start(new ProcessStartInfo("pdftotext", wynik + " -") { UseShellExecute = false, RedirectStandardOutput = true });
-            Assert.Contains("Na górze", p.StandardOutput.ReadToEnd());
+            Process p = Process.Start(new ProcessStartInfo("pdftotext", "-bbox " + wynik + " -") { UseShellExecute = false, RedirectStandardOutput = true });
+            Match m = Regex.Match(p.StandardOutput.ReadToEnd(), "xMin=\"([0-9.]+)\" yMin=\"([0-9.]+)\"[^>]*>Na</word>");
+            Assert.True(m.Success);
+            Assert.InRange(double.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture), 109, 111);
+            Assert.InRange(double.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture), 100, 130);
+        }
+
+        [Fact]
+        public void Pdf_z_blednym_wierszem_nie_zapisuje_niepelnego_pliku()
+        {
+            string k = Wspolne.Katalog();
+            string wynik = Path.Combine(k, "blad.pdf");
+            string naglowek = "<PDF> <WRITE=" + wynik + ">";
+            var pdf = new PrintPDF(Wspolne.Plik(k, "a.prn", naglowek + "\nX=10 Y=30 TXT=Jest\nX=10 Y=60 F=99999999999 TXT=Za duża\n"), naglowek);
+            Assert.Throws<OverflowException>(() => pdf.Print());
+            Assert.False(File.Exists(wynik));
         }
 
         [Fact]

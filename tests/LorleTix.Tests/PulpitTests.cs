@@ -43,16 +43,23 @@ namespace LorleTix.Tests
         }
 
         [Fact]
-        public void Timer_oddaje_gotowy_plik_a_rosnacy_czeka()
+        public void Timer_oddaje_gotowy_plik_a_rosnacy_czeka_takze_gdy_sledzony_zniknie()
         {
             string k = Wspolne.Katalog();
             string wynik = Path.Combine(k, "wynik.txt");
-            string plik = Wspolne.Plik(k, "zadanie.prn", "<PLIK> <WRITE=" + wynik + ">\n");
+            string znika = Wspolne.Plik(k, "znika.prn", "x\n");
             new SetTimer().StartTimer(Path.Combine(k, "*.prn"), "Okno", 50);
+            string plik = null;
             // One tick at most per pass, and the file grows before each: it is never the same size twice.
-            for (int i = 0; i < 20; i++)
+            // The first file is tracked, then removed before it is finished; the second one follows.
+            for (int i = 0; i < 25; i++)
             {
-                File.AppendAllText(plik, "linia " + i + "\n");
+                if (i == 5)
+                {
+                    File.Delete(znika);
+                    plik = Wspolne.Plik(k, "zadanie.prn", "<PLIK> <WRITE=" + wynik + ">\n");
+                }
+                File.AppendAllText(plik ?? znika, "linia " + i + "\n");
                 Thread.Sleep(70);
                 Application.DoEvents();
             }

@@ -20,7 +20,8 @@ namespace LorleTix.Tests
             public int MarginBottom { get { return 1000; } }
             public void DrukLinii(string prod) { Linie.Add(prod); }
             public void TestEndOfPage(string prod) { }
-            public float WymiarLinii(string prod) { return 1; }
+            public float WymiarLinii(string prod) { return Wysokosc; }
+            public float Wysokosc = 1;
         }
 
         [Fact]
@@ -30,7 +31,8 @@ namespace LorleTix.Tests
                 "<start>\nFirma <firma>, <nazwa>\n</start>\n" +
                 "<pozycja>\n[$1:L5]|[$1:P8]|[$1:K2]|[$2:8:2]|[$2::1]|[$2+$suma]|[$2=$ostatni]\n</pozycja>\n" +
                 "<stop>\nSuma [$suma::2], ostatni [$ostatni]\n" +
-                "Rok(2024-03-15) Mth(2024-11-15+3) Miesiąc(2024-03-15-3a) Miesiąc(2024-03-15) KoniecMiesiąca(2024-02-10)\n</stop>\n" +
+                "Rok(2024-03-15) Mth(2024-11-15+3) Miesiąc(2024-03-15-3a) Miesiąc(2024-03-15) KoniecMiesiąca(2024-02-10)\n" +
+                "[$ostatni:p6]|[#Razem:p6]|Miesiąc(KoniecMiesiąca(2024-02-10))|[$ostatni=0.5][$ostatni+$suma][$suma::2]\n</stop>\n" +
                 "<dane>\nJabłko długie|12.5\nGruszka|7,2\nŚliwka|brak\n</dane>\n");
             Assert.True(r.ResetPrint());
             var linie = new List<string>();
@@ -43,7 +45,8 @@ namespace LorleTix.Tests
                 "Grusz| Gruszka|uszka|    7,20|7,2|7,2|7,2",
                 "Śliwk|  Śliwka|iwka|brak|brak|brak|brak",
                 "Suma 19,70, ostatni brak",
-                "2024 02 Grudnia Marzec 29.02.2024" }, linie);
+                "2024 02 Grudnia Marzec 29.02.2024",
+                "  brak| Razem|Luty|brak0.520,20" }, linie);
         }
 
         [Fact]
@@ -64,6 +67,19 @@ namespace LorleTix.Tests
             }
             Assert.Equal(new[] { "Zestawienie", "Mąka|   12,50", "Cukier|    7,25", "-- stopka --", "-- nagłówek --",
                 "Sól|    1,00", "Razem" }, linie);
+        }
+
+        [Fact]
+        public void Pozycja_wyzsza_niz_strona_drukuje_sie_na_pustej_stronie()
+        {
+            MainRap r = Wczytaj("<init>\n<INIT>\n</init>\n<start>\n</start>\n<pozycja>\n[$1] a\n[$1] b\n</pozycja>\n" +
+                "<stop>\nKoniec\n</stop>\n<dane>\nJeden\nDwa\n</dane>\n");
+            var zapis = new Zapis { Wysokosc = 600 };
+            r.Printer = zapis;
+            r.ResetPrint();
+            for (int strona = 0; strona < 5 && !r.EndOfTask; strona++)
+                r.PrintPage();
+            Assert.Equal(new[] { "Jeden a", "Jeden b", "Dwa a", "Dwa b", "Koniec" }, zapis.Linie);
         }
 
         [Fact]

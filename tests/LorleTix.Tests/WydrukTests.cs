@@ -140,6 +140,25 @@ namespace LorleTix.Tests
         }
 
         [Fact]
+        public void Uklad_kolumn_ze_spacjami_po_przecinkach()
+        {
+            PrintTab czcionka = new PrintTab("<F=Arial, 16, Bold>");
+            Assert.True(czcionka.tFont.Bold);
+            Assert.Equal(16, czcionka.tFont.Size);
+            PrintTab kolumna = new PrintTab(" P, 120");
+            Assert.Equal(PrintTab.tStan.prawo, kolumna.Justuj);
+            Assert.Equal(120, kolumna.xSize);
+        }
+
+        [Fact]
+        public void Dokument_ktory_nie_jest_gotowy_nie_daje_pustej_strony()
+        {
+            var d = new PrintDOS(Path.Combine(Wspolne.Katalog(), "brak.prn"), "x");
+            Assert.False(d.IamOk);
+            Assert.Empty(Renderuj(Przygotuj(d, 0)));
+        }
+
+        [Fact]
         public void Opcje_naglowka_trafiaja_do_wydruku()
         {
             string plik = Wspolne.Plik(Wspolne.Katalog(), "a.prn", "x\ny\n");
