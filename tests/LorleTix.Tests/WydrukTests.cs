@@ -151,6 +151,19 @@ namespace LorleTix.Tests
         }
 
         [Fact]
+        public void Czcionka_ustawiona_przed_wydrukiem_nie_psuje_jego_konca()
+        {
+            string k = Wspolne.Katalog();
+            var d = Przygotuj(new PrintDOS(Wspolne.Plik(k, "a.prn", "x\n" + Uklad + "Tekst|1\n"), "x"), 0);
+            d.MainFont = new Font("Arial", 12);
+            Assert.Single(Renderuj(d));
+            PrintPRN p = Szablon(Wspolne.Plik(k, "r.prn", "<init>\n<INIT>\n</init>\n<start>\n</start>\n<pozycja>\n" + Uklad +
+                "[$1]|[$2]\n</pozycja>\n<stop>\n</stop>\n<dane>\nTekst|1\n</dane>\n"));
+            p.MainFont = new Font("Arial", 12);
+            Assert.Single(Renderuj(p));
+        }
+
+        [Fact]
         public void Dokument_ktory_nie_jest_gotowy_nie_daje_pustej_strony()
         {
             var d = new PrintDOS(Path.Combine(Wspolne.Katalog(), "brak.prn"), "x");
