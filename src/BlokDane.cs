@@ -50,7 +50,7 @@ namespace LorleTix
                         try
                         {
                             //Nie tyle liczba co parametry numeryczne
-                            buf = parametr.ToString();
+                            buf = parametr;
                             //Czasem bywają przecinki
                             if (!Regex.IsMatch(buf, @"\,") && Regex.IsMatch(buf, @"\."))
                             {
@@ -85,7 +85,7 @@ namespace LorleTix
                         if (isNumber)
                             row[nazwa] = dval.ToString();
                         else
-                            row[nazwa] = parametr.ToString();
+                            row[nazwa] = parametr;
                     }
 
                     tx.Rows.Add(row);

@@ -359,15 +359,14 @@ namespace LorleTix
 
         private void ObliczInIf(string line)
         {
-            StringBuilder buf = new StringBuilder(line);
             // The first run of =, < and > between the two operands is the operator, e.g.
             // "<if(5>=3)>" gives L1 "5", operator ">=", L2 "3".
-            Match m = Regex.Match(buf.ToString(), "<if\\((.+?)([=<>]+)(.+?)\\)>", RegexOptions.IgnoreCase);
+            Match m = Regex.Match(line, "<if\\((.+?)([=<>]+)(.+?)\\)>", RegexOptions.IgnoreCase);
             if (m.Success)
             {
-                string L1 = m.Groups[1].Value.ToString();
-                string ix = m.Groups[2].Value.ToString();
-                string L2 = m.Groups[3].Value.ToString();
+                string L1 = m.Groups[1].Value;
+                string ix = m.Groups[2].Value;
+                string L2 = m.Groups[3].Value;
                 int operacja = 0;
                 // 0-brak,1-'=',10-'<',11-'<=',100-'>',101-'>=',110-'<>'
                 m = Regex.Match(ix, "=", RegexOptions.IgnoreCase);
@@ -473,7 +472,7 @@ namespace LorleTix
             string nazwa = "";
             while (m.Success)
             {
-                string znak = m.Groups[1].Value.ToString();
+                string znak = m.Groups[1].Value;
                 if (!Regex.IsMatch(znak, ">", RegexOptions.IgnoreCase))
                     return;     // Nie ma konca znacznika - nie liczy sie
                 int i1 = 0;
@@ -524,8 +523,7 @@ namespace LorleTix
         }
         public virtual string WklejVar(string line)
         {
-            string L = WklejVar(line, true);
-            return L;
+            return WklejVar(line, true);
         }
         public virtual string WklejVar(string line, bool druk)
         {
@@ -535,7 +533,7 @@ namespace LorleTix
             Match m = Regex.Match(buf.ToString(), @"\[([^\[\]]+)\]", RegexOptions.IgnoreCase);
             while (m.Success)
             {
-                string znak = m.Groups[1].Value.ToString();
+                string znak = m.Groups[1].Value;
                 string mienie = SingleVar(znak,druk);
                 znak = "[" + znak + "]";
                 buf.Replace(znak, mienie);
@@ -564,11 +562,11 @@ namespace LorleTix
             ArrayList list = new ArrayList();
             // Najpierw <xxx>=... Trzeba sie pozbyc <>
             m = Regex.Match(buf.ToString(), @"([\+\-\*\/=]\$\w+)", RegexOptions.IgnoreCase);
-            string lew, praw,op;
+            string lew, praw;
             int ix = 0;
             while ( m.Success )
             {
-                lew = m.Groups[1].Value.ToString();
+                lew = m.Groups[1].Value;
                 list.Add(lew);
                 buf.Replace(lew, "");
                 // To czesc sie tu nie wykona gdyż $var:op:var!
@@ -580,7 +578,7 @@ namespace LorleTix
             // A trailing "=text" is a literal value stored into the variable after formatting, so
             // the printed text is the value held before the assignment.
             if ((m = Regex.Match(buf.ToString(), @"=(.+)$", RegexOptions.IgnoreCase)).Success) {
-                WstawAfter = m.Groups[1].Value.ToString();
+                WstawAfter = m.Groups[1].Value;
                 buf.Replace("="+WstawAfter, "");
             }
             // Stays "???" when no format pattern below matches.
@@ -589,9 +587,9 @@ namespace LorleTix
 
             lew = "";
             if ((m = Regex.Match(buf.ToString(), @"^(\$\w+):(\d+):([cCdDeEfFgGnNpPxX]{0,1}\d+)$", RegexOptions.IgnoreCase)).Success) 
-            {   lew = m.Groups[1].Value.ToString();
-                string wymiar = m.Groups[2].Value.ToString();
-                praw = m.Groups[3].Value.ToString();
+            {   lew = m.Groups[1].Value;
+                string wymiar = m.Groups[2].Value;
+                praw = m.Groups[3].Value;
                 // A bare width such as ":10:2" is read as number format N2, e.g. 1234.5 prints as
                 // " 1,234.50" in a field 10 wide (group separator per current culture).
                 if (Char.IsDigit(praw[0])) praw = "N" + praw;   // Gdyby podano sam rozmiar!!!
@@ -599,7 +597,7 @@ namespace LorleTix
                         // A value that is not numeric falls back to its plain text; a missing
                         // variable gives the error mark.
                         double rozmiar2 = double.Parse(myVar[lew].ToString());
-                        line = String.Format("{0," + wymiar.ToString() + ":" + praw.ToString() + "}", rozmiar2);
+                        line = String.Format("{0," + wymiar + ":" + praw + "}", rozmiar2);
                     }
                     catch { 
                         try
@@ -614,13 +612,13 @@ namespace LorleTix
             }
             else if ((m = Regex.Match(buf.ToString(), @"^(\$\w+)::([cCdDeEfFgGnNpPxX]{0,1}\d+)$", RegexOptions.IgnoreCase)).Success) 
             {   
-				lew = m.Groups[1].Value.ToString();
-                praw = m.Groups[2].Value.ToString();
+				lew = m.Groups[1].Value;
+                praw = m.Groups[2].Value;
                 if (Char.IsDigit(praw[0])) praw = "N" + praw;
                 try
                 {
                     double rozmiar2 = double.Parse(myVar[lew].ToString());
-                    line = String.Format("{0,0:" + praw.ToString() + "}", rozmiar2);
+                    line = String.Format("{0,0:" + praw + "}", rozmiar2);
                 }
                 catch {
                     try
@@ -634,8 +632,8 @@ namespace LorleTix
                 }
             }
             else if ((m = Regex.Match(buf.ToString(), @"^(\$\w+):([LP]{0,1}\d+)$", RegexOptions.IgnoreCase)).Success) 
-            {   lew = m.Groups[1].Value.ToString();
-                string wymiar = m.Groups[2].Value.ToString();
+            {   lew = m.Groups[1].Value;
+                string wymiar = m.Groups[2].Value;
                 string Opis = "-";
                 // L, or no letter, left-aligns through a negative width; P right-aligns. Text
                 // longer than the width is cut, e.g. "$a:L3" on "abcdef" gives "abc".
@@ -645,11 +643,11 @@ namespace LorleTix
                 };
                 try
                 {
-                    int rozmiar2 = int.Parse(wymiar.ToString());
+                    int rozmiar2 = int.Parse(wymiar);
                     string Tekst = myVar[lew].ToString();
                     if (rozmiar2 < Tekst.Length)   // Gdyby było za dlugie!!!! (Dotyczy <L>)
                         Tekst = Tekst.Substring(0, rozmiar2);
-                    line = String.Format("{0," + Opis + wymiar.ToString() + "}", Tekst.ToString());
+                    line = String.Format("{0," + Opis + wymiar + "}", Tekst);
                 }
                 catch
                 {
@@ -658,15 +656,15 @@ namespace LorleTix
             }
             else if ((m = Regex.Match(buf.ToString(), @"^(\$\w+):([K]{0,1}\d+)$", RegexOptions.IgnoreCase)).Success)
             {
-                lew = m.Groups[1].Value.ToString();
-                string doKiedy = m.Groups[2].Value.ToString();
+                lew = m.Groups[1].Value;
+                string doKiedy = m.Groups[2].Value;
                 // Drops the first N characters of the value, e.g. "$a:K2" on "abcdef" gives
                 // "cdef"; a value no longer than N is left as it is.
                 if (!Char.IsDigit(doKiedy[0]))
                     doKiedy = doKiedy.Remove(0, 1);
                 try
                 {
-                    int rozmiar2 = int.Parse(doKiedy.ToString());
+                    int rozmiar2 = int.Parse(doKiedy);
                     string Tekst = myVar[lew].ToString();
                     if (rozmiar2 < Tekst.Length)
                         Tekst = Tekst.Remove(0, rozmiar2);
@@ -679,7 +677,7 @@ namespace LorleTix
             }
             else if ((m = Regex.Match(buf.ToString(), @"^(\$\w+)$", RegexOptions.IgnoreCase)).Success) 
             {   
-				lew = m.Groups[1].Value.ToString();
+				lew = m.Groups[1].Value;
                 try
                 {
                     line = myVar[lew].ToString();
@@ -691,8 +689,8 @@ namespace LorleTix
             }
             else if ((m = Regex.Match(buf.ToString(), @"^\#([\w+\s+]+):([LP]{0,1}\d+)$", RegexOptions.IgnoreCase)).Success) 
             {
-                lew = m.Groups[1].Value.ToString();
-                string wymiar = m.Groups[2].Value.ToString();
+                lew = m.Groups[1].Value;
+                string wymiar = m.Groups[2].Value;
                 string Opis = "-";
                 if (!Char.IsDigit(wymiar[0]))
                 {
@@ -701,10 +699,10 @@ namespace LorleTix
                 };
                 try
                 {
-                    int rozmiar2 = int.Parse(wymiar.ToString());
+                    int rozmiar2 = int.Parse(wymiar);
                     if (rozmiar2 < lew.Length)   // Gdyby było za dlugie!!!! (Dotyczy <L>)
                         lew = lew.Substring(0, rozmiar2);
-                    line = String.Format("{0," + Opis + wymiar.ToString() + "}", lew.ToString());
+                    line = String.Format("{0," + Opis + wymiar + "}", lew);
                 }
                 catch
                 {

@@ -54,33 +54,33 @@ namespace LorleTix
                 Match ma;
                 if ((ma = Regex.Match(wx, @"\d{4}.(\d{2}).\d{2}([\+\-])(\d+)", RegexOptions.IgnoreCase)).Success)
                 {
-                    rez = ma.Groups[1].Value.ToString();
-                    znak = ma.Groups[2].Value.ToString();
-                    ile = ma.Groups[3].Value.ToString();
+                    rez = ma.Groups[1].Value;
+                    znak = ma.Groups[2].Value;
+                    ile = ma.Groups[3].Value;
                 }
                 else if ((ma = Regex.Match(wx, @"\d{2}.(\d{2}).\d{4}([\+\-])(\d+)", RegexOptions.IgnoreCase)).Success)
                 {
-                    rez = ma.Groups[1].Value.ToString();
-                    znak = ma.Groups[2].Value.ToString();
-                    ile = ma.Groups[3].Value.ToString();
+                    rez = ma.Groups[1].Value;
+                    znak = ma.Groups[2].Value;
+                    ile = ma.Groups[3].Value;
                 }
                 else if ((ma = Regex.Match(wx, @"\d{4}.(\d{2}).\d{2}", RegexOptions.IgnoreCase)).Success)
                 {
-                    rez = ma.Groups[1].Value.ToString();
+                    rez = ma.Groups[1].Value;
                 }
                 else if ((ma = Regex.Match(wx, @"\d{2}.(\d{2}).\d{4}", RegexOptions.IgnoreCase)).Success)
                 {
-                    rez = ma.Groups[1].Value.ToString();
+                    rez = ma.Groups[1].Value;
                 }
                 else if ((ma = Regex.Match(wx, @"(\d{2})([\+\-])(\d+)", RegexOptions.IgnoreCase)).Success)
                 {
-                    rez = ma.Groups[1].Value.ToString();
-                    znak = ma.Groups[2].Value.ToString();
-                    ile = ma.Groups[3].Value.ToString();
+                    rez = ma.Groups[1].Value;
+                    znak = ma.Groups[2].Value;
+                    ile = ma.Groups[3].Value;
                 }
                 else if ((ma = Regex.Match(wx, @"(\d{2})", RegexOptions.IgnoreCase)).Success)
                 {
-                    rez = ma.Groups[1].Value.ToString();
+                    rez = ma.Groups[1].Value;
                 }
 
                 if (znak.Length > 0)
@@ -121,40 +121,40 @@ namespace LorleTix
                 Match ma;
                 if ((ma = Regex.Match(wx, @"\d{4}.(\d{2}).\d{2}([\+\-])(\d+)(a{0,1})", RegexOptions.IgnoreCase)).Success)
                 {
-                    rez = ma.Groups[1].Value.ToString();
-                    Recount = int.Parse(ma.Groups[3].Value.ToString());
-                    if (ma.Groups[2].Value.ToString() == "-") Recount = -Recount;
-                    IsUp2 = ma.Groups[4].Value.ToString() == "a";
+                    rez = ma.Groups[1].Value;
+                    Recount = int.Parse(ma.Groups[3].Value);
+                    if (ma.Groups[2].Value == "-") Recount = -Recount;
+                    IsUp2 = ma.Groups[4].Value == "a";
                 }
                 else if ((ma = Regex.Match(wx, @"\d{2}.(\d{2}).\d{4}([\+\-])(\d+)(a{0,1})", RegexOptions.IgnoreCase)).Success)
                 {
-                    rez = ma.Groups[1].Value.ToString();
-                    Recount = int.Parse(ma.Groups[3].Value.ToString());
-                    if (ma.Groups[2].Value.ToString() == "-") Recount = -Recount;
-                    IsUp2 = ma.Groups[4].Value.ToString() == "a";
+                    rez = ma.Groups[1].Value;
+                    Recount = int.Parse(ma.Groups[3].Value);
+                    if (ma.Groups[2].Value == "-") Recount = -Recount;
+                    IsUp2 = ma.Groups[4].Value == "a";
                 }
                 else if ((ma = Regex.Match(wx, @"\d{4}.(\d{2}).\d{2}(a{0,1})", RegexOptions.IgnoreCase)).Success)
                 {
-                    rez = ma.Groups[1].Value.ToString();
-                    IsUp2 = ma.Groups[2].Value.ToString() == "a";
+                    rez = ma.Groups[1].Value;
+                    IsUp2 = ma.Groups[2].Value == "a";
                 }
                 else if ((ma = Regex.Match(wx, @"\d{2}.(\d{2}).\d{4}(a{0,1})", RegexOptions.IgnoreCase)).Success)
                 {
-                    rez = ma.Groups[1].Value.ToString();
-                    IsUp2 = ma.Groups[2].Value.ToString() == "a";
+                    rez = ma.Groups[1].Value;
+                    IsUp2 = ma.Groups[2].Value == "a";
                 }
                 else if ((ma = Regex.Match(wx, @"(\d{1,2})([\+\-])(\d+)(a{0,1})", RegexOptions.IgnoreCase)).Success)
                 {
-                    rez = ma.Groups[1].Value.ToString();
-                    Recount = int.Parse(ma.Groups[3].Value.ToString());
-                    if (ma.Groups[2].Value.ToString() == "-") Recount = -Recount;
-                    IsUp2 = ma.Groups[4].Value.ToString() == "a";
+                    rez = ma.Groups[1].Value;
+                    Recount = int.Parse(ma.Groups[3].Value);
+                    if (ma.Groups[2].Value == "-") Recount = -Recount;
+                    IsUp2 = ma.Groups[4].Value == "a";
 
                 }
                 else if ((ma = Regex.Match(wx, @"(\d{1,2})(a{0,1})", RegexOptions.IgnoreCase)).Success)
                 {
-                    rez = ma.Groups[1].Value.ToString();
-                    IsUp2 = ma.Groups[2].Value.ToString() == "a";
+                    rez = ma.Groups[1].Value;
+                    IsUp2 = ma.Groups[2].Value == "a";
                 }
             }
             mtNr = int.Parse(rez);
@@ -179,7 +179,6 @@ namespace LorleTix
 
             DateTime dt;
             if (!DateTime.TryParse(param, out dt)) return "??" + param + "??";
-            DateTime.TryParse(param, out dt);
 
             DateTime dt2 = dt.AddDays(1);
             while (dt.Month == dt2.Month) dt2 = dt2.AddDays(1);
@@ -199,7 +198,7 @@ namespace LorleTix
                 Match ma = Regex.Match(wx, @"(\d{4})", RegexOptions.IgnoreCase);
                 if (ma.Success)
                 {
-                    rez = ma.Groups[1].Value.ToString();
+                    rez = ma.Groups[1].Value;
                 }
             }
 
@@ -224,8 +223,8 @@ namespace LorleTix
             string wynik = "";
             while(ma.Success)
             {
-                wynik = ma.Groups[1].Value.ToString();
-                string buf1 = ma.Groups[2].Value.ToString();
+                wynik = ma.Groups[1].Value;
+                string buf1 = ma.Groups[2].Value;
                 int k1 = 0;
                 for (int i = 0; i < buf1.Length; i++)
                 {

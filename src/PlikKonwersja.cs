@@ -38,12 +38,10 @@ namespace LorleTix
                 mOk = false;
                 return;
             }
-            String line = StartLine;
-
-            Match ma = Regex.Match(line, @"<WRITE=(.+?)>", RegexOptions.IgnoreCase);
+            Match ma = Regex.Match(StartLine, @"<WRITE=(.+?)>", RegexOptions.IgnoreCase);
             if (ma.Success) _WritePlik = ma.Groups[1].Value;
 
-            ma = Regex.Match(line, @"<PL=(.+?)>", RegexOptions.IgnoreCase);
+            ma = Regex.Match(StartLine, @"<PL=(.+?)>", RegexOptions.IgnoreCase);
             if (ma.Success) { PlCoding = ma.Groups[1].Value; PlCoding = PlCoding.ToUpper(); }
         }
 
@@ -56,7 +54,6 @@ namespace LorleTix
         {
             List<CopyData> pliki = new List<CopyData>();
 
-            FileInfo fio = new FileInfo(_WritePlik);
             StreamWriter sw;
             if (PlCoding == "UTF8") 
                 sw = new StreamWriter(_WritePlik, false, System.Text.Encoding.UTF8);

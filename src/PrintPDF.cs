@@ -70,9 +70,7 @@ namespace LorleTix
         return;
       }
 
-      string s = StartLine;
-
-      Match match = Regex.Match(s,
+      Match match = Regex.Match(StartLine,
         @"<READ=(.+)\.pdf>", RegexOptions.IgnoreCase);
       // The greedy capture can run past the first ".pdf>". For "<READ=a.pdf> <WRITE=b.pdf>" group
       // 1 is "a.pdf> <WRITE=b". Each pass cuts it back to the text before the next ".pdf>", so it
@@ -89,7 +87,7 @@ namespace LorleTix
           _ReadPDF += ".pdf";
       }
 
-      match = Regex.Match(s,
+      match = Regex.Match(StartLine,
         @"<WRITE=(.+)\.pdf>", RegexOptions.IgnoreCase);
       while (match.Success)
       {
@@ -103,7 +101,7 @@ namespace LorleTix
 
       _siatka = PrintLib.boolParam(StartLine, @"<SIATKA>");
 
-      match = Regex.Match(s,
+      match = Regex.Match(StartLine,
         @"<AcrobatPath=(.+)>", RegexOptions.IgnoreCase);
       if (match.Success == true)
       {
@@ -120,7 +118,7 @@ namespace LorleTix
         _AcrobatPath = i;
       }
 
-      match = Regex.Match(s,
+      match = Regex.Match(StartLine,
         @"<Printer=(.+)>", RegexOptions.IgnoreCase);
       if (match.Success == true)
       {
@@ -137,7 +135,7 @@ namespace LorleTix
       else
       {
         // A bare printer tag with no name picks the system default printer.
-        match = Regex.Match(s,
+        match = Regex.Match(StartLine,
           @"<Printer>|<Print>|<Drukuj>|<Drukarka>", RegexOptions.IgnoreCase);
         if (match.Success == true)
         {
@@ -249,8 +247,6 @@ namespace LorleTix
       double x11 = 0;
       double y11 = 0;
 
-      double x22 = 0;
-  		double y22 = 0;
       double DX = 0;
       double DY = 0;
       double KX = 0;
@@ -288,8 +284,6 @@ namespace LorleTix
           // to the next.
           x11 = 0;
           y11 = 0;
-          x22 = 0;
-          y22 = 0;
           DX = 0;
           DY = 0;
           KX = 0;

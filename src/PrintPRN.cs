@@ -398,7 +398,6 @@ namespace LorleTix
         public float WymiarLinii(string prod)
         {
             char[] delimiter = new char[1] { '|' }; //ogranicznik pól tab
-            float hL = 0;
             
             if (PrintLib.boolParam(prod, @"<POZIOM>|<BOTTOM=|<LEFT=|<RIGHT=|<PODGLĄD>|<PODGLAD>|<ZOOM=|<TEST>|<RASTER>|<DRUKARKA=|<NAZWA="))
                 return 0;
@@ -437,8 +436,7 @@ namespace LorleTix
                 prtLine = prod.Split(delimiter);
                 PrintLine(false, _g, _xPos, _yPos);
             }
-            hL = lineHeight;
-            return hL;
+            return lineHeight;
         }
 
         /// <summary>
@@ -674,7 +672,7 @@ namespace LorleTix
                         hSave = xTab.ySize + lineHeight;
                     }
                 }
-                RectangleF prodRect = new RectangleF((float)xPos, yPos, (float)xSize, hSave);
+                RectangleF prodRect = new RectangleF(xPos, yPos, xSize, hSave);
                 Brush mKol = Brushes.Black;
                 // A field colour wins over the line colour set by a zero-width tab; black is used
                 // when neither is set.
@@ -700,10 +698,10 @@ namespace LorleTix
                             g.DrawString(dane, lFont, mKol, prodRect, xTab.tFormat);
                         }
                         else
-                            g.DrawString(dane, lFont, mKol, (float)xPos, yPos);
+                            g.DrawString(dane, lFont, mKol, xPos, yPos);
                         break;
                     default:
-                        g.DrawString(dane, lFont, mKol, (float)xPos, yPos);
+                        g.DrawString(dane, lFont, mKol, xPos, yPos);
                         break;
                 }
 
@@ -717,7 +715,7 @@ namespace LorleTix
                     mKol = mKolor;
                 else if (xTab != null && xTab.fKolor != null)
                     mKol = xTab.fKolor;
-                g.DrawString(dane, lFont, mKol, (float)xPos, yPos);
+                g.DrawString(dane, lFont, mKol, xPos, yPos);
             }
 
             

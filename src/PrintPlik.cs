@@ -169,9 +169,7 @@ namespace LorleTix
                 {
                   // A header starting with ESC (char 27) is treated as raw printer data and sent
                   // to the LPT path. Anything else is treated as DOS text.
-                  char c = _StartLine[0]; 
-                  char cc = (char)27;
-                  if (c== cc)
+                  if (_StartLine[0] == (char)27)
                   {
                     _TypRaportu = "lpt";
                   }

@@ -48,9 +48,7 @@ namespace LorleTix
 		{ 
 			get
 			{
-				string s="<StartLine>";
-		        s = BlokRap.WklejConst(s);
-				return s;
+				return BlokRap.WklejConst("<StartLine>");
 			}
 		}
 	
