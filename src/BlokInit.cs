@@ -63,21 +63,21 @@ namespace LorleTix
                     { 
                         DataTable tx = mySet.Tables["definicja"];
                         string val;
-                        string lp;
+                        string nazwa;
                         
                         foreach (DataColumn col in tx.Columns)
                         {
-                            lp = col.ColumnName;
-                            val = strParam("definicja", lp);
+                            nazwa = col.ColumnName;
+                            val = strParam("definicja", nazwa);
                             val = makeLinkConst(val);
-                            if (lp == "echo") 
+                            if (nazwa == "echo") 
                             { 
-                                if (BlokRap.myConst[("<" + lp.ToUpper() + ">")].ToString() == string.Empty) 
-                                    BlokRap.AddConst("<" + lp + ">", val);
+                                if (BlokRap.myConst[("<" + nazwa.ToUpper() + ">")].ToString() == string.Empty) 
+                                    BlokRap.AddConst("<" + nazwa + ">", val);
                             }
                             else 
                             {
-                                BlokRap.AddConst("<" + lp + ">", val);
+                                BlokRap.AddConst("<" + nazwa + ">", val);
                             }
                         }
                     }

@@ -365,17 +365,17 @@ namespace LorleTix
             if (m.Success)
             {
                 string L1 = m.Groups[1].Value;
-                string ix = m.Groups[2].Value;
+                string op = m.Groups[2].Value;
                 string L2 = m.Groups[3].Value;
                 int operacja = 0;
                 // 0-brak,1-'=',10-'<',11-'<=',100-'>',101-'>=',110-'<>'
-                m = Regex.Match(ix, "=", RegexOptions.IgnoreCase);
+                m = Regex.Match(op, "=", RegexOptions.IgnoreCase);
                 if (m.Success)
                     operacja++;
-                m = Regex.Match(ix, "<", RegexOptions.IgnoreCase);
+                m = Regex.Match(op, "<", RegexOptions.IgnoreCase);
                 if (m.Success)
                     operacja += 10;
-                m = Regex.Match(ix, ">", RegexOptions.IgnoreCase);
+                m = Regex.Match(op, ">", RegexOptions.IgnoreCase);
                 if (m.Success)
                     operacja += 100;
                 // If either side is not a number, the parse throws and the same operators are
@@ -534,9 +534,9 @@ namespace LorleTix
             while (m.Success)
             {
                 string znak = m.Groups[1].Value;
-                string mienie = SingleVar(znak,druk);
+                string wartosc = SingleVar(znak,druk);
                 znak = "[" + znak + "]";
-                buf.Replace(znak, mienie);
+                buf.Replace(znak, wartosc);
                 m = Regex.Match(buf.ToString(), @"\[([^\[\]]+)\]", RegexOptions.IgnoreCase);
             };
             return buf.ToString();
@@ -596,8 +596,8 @@ namespace LorleTix
                     try {
                         // A value that is not numeric falls back to its plain text; a missing
                         // variable gives the error mark.
-                        double rozmiar2 = double.Parse(myVar[lew].ToString());
-                        line = String.Format("{0," + wymiar + ":" + praw + "}", rozmiar2);
+                        double liczba = double.Parse(myVar[lew].ToString());
+                        line = String.Format("{0," + wymiar + ":" + praw + "}", liczba);
                     }
                     catch { 
                         try
@@ -617,8 +617,8 @@ namespace LorleTix
                 if (Char.IsDigit(praw[0])) praw = "N" + praw;
                 try
                 {
-                    double rozmiar2 = double.Parse(myVar[lew].ToString());
-                    line = String.Format("{0,0:" + praw + "}", rozmiar2);
+                    double liczba = double.Parse(myVar[lew].ToString());
+                    line = String.Format("{0,0:" + praw + "}", liczba);
                 }
                 catch {
                     try

@@ -86,9 +86,9 @@ namespace LorleTix
                 if (znak.Length > 0)
                 {
                     int mtNr = int.Parse(rez);
-                    int Recount = int.Parse(ile);
-                    if (znak == "-") Recount = -Recount;
-                    mtNr = mtNr + Recount; mtNr--;
+                    int Przesuniecie = int.Parse(ile);
+                    if (znak == "-") Przesuniecie = -Przesuniecie;
+                    mtNr = mtNr + Przesuniecie; mtNr--;
 
                     mtNr = mtNr % 12;
                     if (mtNr < 0) mtNr = mtNr + 12;
@@ -110,9 +110,9 @@ namespace LorleTix
              * Gdy data jest nieobecna funkcja zwraca nazwę miesiąca bieżącego*/
 
             string rez = DateTime.Now.Month.ToString();
-            bool IsUp2 = false;
+            bool Dopelniacz = false;
             int mtNr = 0;
-            int Recount = 0;
+            int Przesuniecie = 0;
 
             string wx = param.Trim();
 
@@ -122,47 +122,47 @@ namespace LorleTix
                 if ((ma = Regex.Match(wx, @"\d{4}.(\d{2}).\d{2}([\+\-])(\d+)(a{0,1})", RegexOptions.IgnoreCase)).Success)
                 {
                     rez = ma.Groups[1].Value;
-                    Recount = int.Parse(ma.Groups[3].Value);
-                    if (ma.Groups[2].Value == "-") Recount = -Recount;
-                    IsUp2 = ma.Groups[4].Value == "a";
+                    Przesuniecie = int.Parse(ma.Groups[3].Value);
+                    if (ma.Groups[2].Value == "-") Przesuniecie = -Przesuniecie;
+                    Dopelniacz = ma.Groups[4].Value == "a";
                 }
                 else if ((ma = Regex.Match(wx, @"\d{2}.(\d{2}).\d{4}([\+\-])(\d+)(a{0,1})", RegexOptions.IgnoreCase)).Success)
                 {
                     rez = ma.Groups[1].Value;
-                    Recount = int.Parse(ma.Groups[3].Value);
-                    if (ma.Groups[2].Value == "-") Recount = -Recount;
-                    IsUp2 = ma.Groups[4].Value == "a";
+                    Przesuniecie = int.Parse(ma.Groups[3].Value);
+                    if (ma.Groups[2].Value == "-") Przesuniecie = -Przesuniecie;
+                    Dopelniacz = ma.Groups[4].Value == "a";
                 }
                 else if ((ma = Regex.Match(wx, @"\d{4}.(\d{2}).\d{2}(a{0,1})", RegexOptions.IgnoreCase)).Success)
                 {
                     rez = ma.Groups[1].Value;
-                    IsUp2 = ma.Groups[2].Value == "a";
+                    Dopelniacz = ma.Groups[2].Value == "a";
                 }
                 else if ((ma = Regex.Match(wx, @"\d{2}.(\d{2}).\d{4}(a{0,1})", RegexOptions.IgnoreCase)).Success)
                 {
                     rez = ma.Groups[1].Value;
-                    IsUp2 = ma.Groups[2].Value == "a";
+                    Dopelniacz = ma.Groups[2].Value == "a";
                 }
                 else if ((ma = Regex.Match(wx, @"(\d{1,2})([\+\-])(\d+)(a{0,1})", RegexOptions.IgnoreCase)).Success)
                 {
                     rez = ma.Groups[1].Value;
-                    Recount = int.Parse(ma.Groups[3].Value);
-                    if (ma.Groups[2].Value == "-") Recount = -Recount;
-                    IsUp2 = ma.Groups[4].Value == "a";
+                    Przesuniecie = int.Parse(ma.Groups[3].Value);
+                    if (ma.Groups[2].Value == "-") Przesuniecie = -Przesuniecie;
+                    Dopelniacz = ma.Groups[4].Value == "a";
 
                 }
                 else if ((ma = Regex.Match(wx, @"(\d{1,2})(a{0,1})", RegexOptions.IgnoreCase)).Success)
                 {
                     rez = ma.Groups[1].Value;
-                    IsUp2 = ma.Groups[2].Value == "a";
+                    Dopelniacz = ma.Groups[2].Value == "a";
                 }
             }
             mtNr = int.Parse(rez);
-            mtNr = mtNr + Recount; mtNr--;
+            mtNr = mtNr + Przesuniecie; mtNr--;
 
             mtNr = mtNr % 12;
             if (mtNr < 0) mtNr = mtNr + 12;
-            if (IsUp2)
+            if (Dopelniacz)
             {
                 rez = FnRap.MthNaz2[mtNr];
             }

@@ -575,7 +575,7 @@ namespace LorleTix
 						yPos       = xTab.yPos;
 						tHeight    = xTab.ySize + lineHeight;
 					}
-					RectangleF rctangle= new RectangleF(xPos,yPos,xSize,tHeight);
+					RectangleF prostokat= new RectangleF(xPos,yPos,xSize,tHeight);
 					Brush kolor = Brushes.Black;
 					if(mKolor != null && xTab.fKolor == null)
 					{
@@ -592,17 +592,17 @@ namespace LorleTix
 							{
 								if(mBrush != null && xTab.fBrush == null)
 								{
-									g.FillRectangle(mBrush,rctangle);
+									g.FillRectangle(mBrush,prostokat);
 								}
 								if(xTab.fBrush != null)
 								{
-									g.FillRectangle(xTab.fBrush,rctangle);
+									g.FillRectangle(xTab.fBrush,prostokat);
 								}
                                 if (xTab.Ramka)
                                 {
-                                    g.DrawRectangle(Pens.Black, rctangle.X,rctangle.Y,rctangle.Width,rctangle.Height);
+                                    g.DrawRectangle(Pens.Black, prostokat.X,prostokat.Y,prostokat.Width,prostokat.Height);
                                 }
-                                g.DrawString(dane, lFont, kolor, rctangle, xTab.tFormat);
+                                g.DrawString(dane, lFont, kolor, prostokat, xTab.tFormat);
 							}
 							else
 							{
@@ -615,17 +615,17 @@ namespace LorleTix
 							{
 								if(mBrush != null && xTab.fBrush == null)
 								{
-									g.FillRectangle(mBrush,rctangle);
+									g.FillRectangle(mBrush,prostokat);
 								}
 								if(xTab.fBrush != null)
 								{
-									g.FillRectangle(xTab.fBrush,rctangle);
+									g.FillRectangle(xTab.fBrush,prostokat);
 								}
                                 if (xTab.Ramka)
                                 {
-                                    g.DrawRectangle(Pens.Black, rctangle.X, rctangle.Y, rctangle.Width, rctangle.Height);
+                                    g.DrawRectangle(Pens.Black, prostokat.X, prostokat.Y, prostokat.Width, prostokat.Height);
                                 }
-                                g.DrawString(dane, lFont, kolor, rctangle, xTab.tFormat);
+                                g.DrawString(dane, lFont, kolor, prostokat, xTab.tFormat);
 							}
 							else
 							{
@@ -637,17 +637,17 @@ namespace LorleTix
 							{
 								if(mBrush != null && xTab.fBrush == null)
 								{
-									g.FillRectangle(mBrush,rctangle);
+									g.FillRectangle(mBrush,prostokat);
 								}
 								if(xTab.fBrush != null)
 								{
-									g.FillRectangle(xTab.fBrush,rctangle);
+									g.FillRectangle(xTab.fBrush,prostokat);
 								}
                                 if (xTab.Ramka)
                                 {
-                                    g.DrawRectangle(Pens.Black, rctangle.X, rctangle.Y, rctangle.Width, rctangle.Height);
+                                    g.DrawRectangle(Pens.Black, prostokat.X, prostokat.Y, prostokat.Width, prostokat.Height);
                                 }
-								g.DrawString(dane,lFont,kolor,rctangle,xTab.tFormat);
+								g.DrawString(dane,lFont,kolor,prostokat,xTab.tFormat);
 							}
 							else
 							{

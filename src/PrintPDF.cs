@@ -105,32 +105,32 @@ namespace LorleTix
         @"<AcrobatPath=(.+)>", RegexOptions.IgnoreCase);
       if (match.Success == true)
       {
-        string i = "";
+        string nazwa = "";
         // Same trimming as for READ, keeping the text before the first '>'. For "<AcrobatPath=x>
         // <Printer=y>" the path ends as "x".
         while (match.Success)
         {
-          i = match.Groups[1].Value;
+          nazwa = match.Groups[1].Value;
 
-          match = Regex.Match(i,
+          match = Regex.Match(nazwa,
             @"(.+)>", RegexOptions.IgnoreCase);
         }
-        _AcrobatPath = i;
+        _AcrobatPath = nazwa;
       }
 
       match = Regex.Match(StartLine,
         @"<Printer=(.+)>", RegexOptions.IgnoreCase);
       if (match.Success == true)
       {
-        string i = "";
+        string nazwa = "";
         while (match.Success)
         {
-          i = match.Groups[1].Value;
+          nazwa = match.Groups[1].Value;
 
-          match = Regex.Match(i,
+          match = Regex.Match(nazwa,
             @"(.+)>", RegexOptions.IgnoreCase);
         }
-        _PrinterName = i;
+        _PrinterName = nazwa;
       }
       else
       {

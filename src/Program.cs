@@ -31,7 +31,7 @@ namespace LorleTix
         {
             String pName = "";
             String okno = "Okno";//pulpit normal
-            int strWait = 0;
+            int takt = 0;
             if (args.Length > 0)
                 pName = args[0];
             // args[0] is the file pattern; the other arguments are flags in any order.
@@ -41,17 +41,17 @@ namespace LorleTix
                 if (PrintLib.boolParam(temat, @"MAX"))
                     okno = temat;
                 else if (PrintLib.boolParam(temat, @"T="))
-                    strWait = PrintLib.intParam(temat, @"T=([0-9]+)");
+                    takt = PrintLib.intParam(temat, @"T=([0-9]+)");
             }
             // A wait of zero, a missing one or one that cannot be read falls back to 100.
-            if (strWait <= 0)
-                strWait = 100;
+            if (takt <= 0)
+                takt = 100;
             // With no argument, every .prn file in the current folder is used.
             if (pName.Length == 0)
                 pName = Directory.GetCurrentDirectory() + @"\*.prn";
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new myPulpit(pName,okno,strWait));
+            Application.Run(new myPulpit(pName,okno,takt));
         }
     }
 }

@@ -98,9 +98,9 @@ namespace LorleTix
             try
             {
                 //uruchom Timer
-                SetTimer rr = new SetTimer();
+                SetTimer timer = new SetTimer();
                 // A failure here is only reported; the tray icon has already been created.
-                rr.StartTimer(mySpool, mySize, myTakt);
+                timer.StartTimer(mySpool, mySize, myTakt);
             }
             catch (System.Exception ex)
             {
@@ -125,7 +125,7 @@ namespace LorleTix
         /// </summary>
         private bool Kontrola(string mySpool, string mySize, int myTakt)
         {
-            string troi = "";
+            string opis = "";
             bool OK_to_start = false;
 
             try
@@ -140,17 +140,17 @@ namespace LorleTix
 
                 if (Directory.Exists(sPath) == false)
                 {
-                    troi = "NIE PODEJMĘ PRACY\n\nBłędna Scieżka do Spoola:\n" + sPath;
+                    opis = "NIE PODEJMĘ PRACY\n\nBłędna Scieżka do Spoola:\n" + sPath;
                 }
                 else
                 {
                     if (m.Success == false)
                     {
-                        troi = "NIE PODEJMĘ PRACY\n\nBłędna specyfikacja plików do druku:\n" + sMask;
+                        opis = "NIE PODEJMĘ PRACY\n\nBłędna specyfikacja plików do druku:\n" + sMask;
                     }
                     else
                     {
-                        troi = "Katalog roboczy\n" + sPath + "\\" + sMask +
+                        opis = "Katalog roboczy\n" + sPath + "\\" + sMask +
                             "\n Podgląd = " + mySize + "\n Takt = " + myTakt.ToString() + " ms" +
                             "\n\n\nver. " + _ver + "\n\n" + _dnia + "";
                         OK_to_start = true;
@@ -164,11 +164,11 @@ namespace LorleTix
                 MessageBox.Show("Błędna Scieżka:\n" + mySpool + "\n" + ex.Message);
                 // Path.GetDirectoryName or GetFileName can throw on invalid characters; the button
                 // then shows the same error.
-                troi = "NIE PODEJMĘ PRACY\n\nBłędna Scieżka do Spoola:\n" + mySpool + "\n" + ex.Message;
+                opis = "NIE PODEJMĘ PRACY\n\nBłędna Scieżka do Spoola:\n" + mySpool + "\n" + ex.Message;
             }
             // The button is added whether or not the checks pass, so it carries the error text
             // too.
-            MainButton(troi);
+            MainButton(opis);
 
             return OK_to_start;
         }
